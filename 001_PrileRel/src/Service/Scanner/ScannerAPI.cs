@@ -1,0 +1,9 @@
+namespace PrileRel.Service.Remote
+{
+    public class ScannerAPI
+    {
+        public ScannerAPI()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
+using PrileRel.Client.Message;
+using PrileRel.Model;
+using PrileRel.Service;
+using PrileRel.Utils;
+using System.Windows;
+
+namespace PrileRel.Client.ViewModel
+{
+    public class DashboardViewModel : BaseViewModel
+    {
+        public DashboardViewModel() { }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PrileRel.Client
+{
+	public partial class App : Application
+    {
+    }
+}
