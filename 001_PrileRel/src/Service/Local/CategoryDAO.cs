@@ -26,7 +26,7 @@ namespace PrileRel.Service.Local
 
         public async Task<IEnumerable<CategoryModel>> GetAsync(SQLiteAsyncConnection dbConnectionAsync)
         {
-            return null;
+            return await dbConnectionAsync.Table<CategoryModel>().ToListAsync();
         }
 
 
@@ -39,6 +39,7 @@ namespace PrileRel.Service.Local
 
         public async Task<int> InsertAsync(SQLiteAsyncConnection dbConnectionAsync, CategoryModel data)
         {
+            await dbConnectionAsync.InsertAsync(data);
             var sqlQuery = "select last_insert_rowid()";
             var id = await dbConnectionAsync.ExecuteScalarAsync<int>(sqlQuery);
             return id;

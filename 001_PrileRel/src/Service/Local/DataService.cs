@@ -303,7 +303,7 @@ namespace PrileRel.Service
                     request.AddParameter("employee_meal_comments", transaction.EmployeeMealComments);
                     request.AddParameter("date", transaction.Date);
                     request.AddParameter("is_active", transaction.IsActive);
-                    request.AddParameter("tickets", JsonConvert.SerializeObject(transaction.Details));
+                    request.AddParameter("products", JsonConvert.SerializeObject(transaction.Details));
                     var response = await restClient.ExecutePostTaskAsync(request);
                     if (response != null)
                     {
@@ -316,6 +316,7 @@ namespace PrileRel.Service
                     return;
                 }
             }
+            callback(result, null);
         }
 
         public void DoLocalTransaction(
@@ -479,7 +480,7 @@ namespace PrileRel.Service
                     transaction.Refund_Date = Convert.ToInt32(PrileRel.Utils.Extensions.ConvertToUnixTimestamp(DateTime.UtcNow));
                     await sales_detailsDAO.UpdateAsync(dbConnectionAsync, transaction);
                     var ticketSaleDAO = new ProductSaleDAO();
-                    List<ProductSaleModel> ticketSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>("select * from ticket_sales where local_key=?", transaction.ProductSaleID);
+                    List<ProductSaleModel> ticketSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>("select * from product_sales where local_key=?", transaction.ProductSaleID);
                     if (ticketSales.Count() > 0)
                     {
                         var ticketSale = ticketSales.First();
@@ -510,12 +511,12 @@ namespace PrileRel.Service
                 {
                     if (refund)
                     {
-                        await dbConnectionAsync.ExecuteAsync("update tickets set refunded=?,refund_date=?,synced_at=null where ticket_sale_id=?", 1, PrileRel.Utils.Extensions.ConvertToUnixTimestamp(DateTime.UtcNow).ToString(), transaction.LocalKey);
-                        await dbConnectionAsync.ExecuteAsync("update ticket_sales set synced_at=null where local_key=?", transaction.LocalKey);
+                        await dbConnectionAsync.ExecuteAsync("update product_sale_details set refunded=?,refund_date=?,synced_at=null where product_sale_id=?", 1, PrileRel.Utils.Extensions.ConvertToUnixTimestamp(DateTime.UtcNow).ToString(), transaction.LocalKey);
+                        await dbConnectionAsync.ExecuteAsync("update product_sales set synced_at=null where local_key=?", transaction.LocalKey);
                     }
                     else
                     {
-                        await dbConnectionAsync.ExecuteAsync("update ticket_sales set synced_at=null,is_active=0 where local_key=?", transaction.LocalKey);
+                        await dbConnectionAsync.ExecuteAsync("update product_sales set synced_at=null,is_active=0 where local_key=?", transaction.LocalKey);
                     }
                 }
                 catch (Exception exception)

@@ -1,3 +1,4 @@
+using PrileRel.Interface;
 using PrileRel.Model;
 using PrileRel.Service.Local;
 using PrileRel.Utils;
@@ -18,7 +19,7 @@ namespace PrileRel.Services.Local
 
         public async Task<bool> DeleteAsync(SQLiteAsyncConnection dbConnectionAsync, int id)
         {
-            var v = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("delete from ticket_sales where local_key=" + id);
+            var v = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("delete from product_sales where local_key=" + id);
             return Convert.ToBoolean(true);
         }
 
@@ -82,13 +83,13 @@ namespace PrileRel.Services.Local
                 
             }
 
-            var query = "select * from ticket_sales where is_active=1 and " + string.Join(" and ", filters);
+            var query = "select * from product_sales where is_active=1 and " + string.Join(" and ", filters);
 
             var ticektSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
 
             foreach (var item in ticektSales)
             {
-                var details = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("select * from tickets where refunded=0 and ticket_sale_id=" + item.LocalKey); 
+                var details = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("select * from product_sale_details where refunded=0 and product_sale_id=" + item.LocalKey); 
                 item.Details = details;
 
                 foreach (var d in item.Details)
@@ -160,13 +161,13 @@ namespace PrileRel.Services.Local
                 args.Add(cashinID);
             }
 
-            var query = "select * from ticket_sales where " + string.Join(" and ", filters);
+            var query = "select * from product_sales where " + string.Join(" and ", filters);
 
             var ticektSales = dbConnectionAsync.Query<ProductSaleModel>(query, args.ToArray());
 
             foreach (var item in ticektSales)
             {
-                var details = dbConnectionAsync.Query<ProductSaleDetailModel>("select * from tickets where ticket_sale_id=" + item.LocalKey);
+                var details = dbConnectionAsync.Query<ProductSaleDetailModel>("select * from product_sale_details where product_sale_id=" + item.LocalKey);
                 item.Details = details;
 
                 foreach (var d in item.Details)

@@ -1,0 +1,11 @@
+namespace PrileRel.Utils
+{
+    public enum Mode
+    {
+        Offline,
+        Online,
+        Standalone,
+        TodayOnly,
+        MANUAL
+    }
+}
