@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Threading;
 using PrileRel.Client.Message;
 using PrileRel.Model;
 using PrileRel.Service;

@@ -259,7 +259,7 @@ namespace PrileRel.Client.ViewModel
 
         private void PrintButtonGridPress(ProductSaleDetailModel obj)
         {
-            Messenger.Default.Send<ProductSaleModel>(null, Events.GenerateReceipt);
+            Messenger.Default.Send<ProductSaleModel>(TransactionDetail, Events.GenerateReceipt);
         }
 
         private bool CanRowButtonPress(ProductSaleModel arg)
@@ -277,7 +277,7 @@ namespace PrileRel.Client.ViewModel
                 Report = obj.Report;
                 Cart = new ObservableCollection<ProductSaleDetailModel>(obj.Details.Where(s => s.Refunded == false).ToList());
                 GroupView = new ListCollectionView(Cart);
-                GroupView.GroupDescriptions.Add(new PropertyGroupDescription("EventTicketName"));
+                GroupView.GroupDescriptions.Add(new PropertyGroupDescription("ProductName"));
             }
             else
                 Report = "&nbsp;";
@@ -338,7 +338,7 @@ namespace PrileRel.Client.ViewModel
         {
             Cart = new ObservableCollection<ProductSaleDetailModel>();
             GroupView = new ListCollectionView(Cart);
-            GroupView.GroupDescriptions.Add(new PropertyGroupDescription("EventTicketName"));
+            GroupView.GroupDescriptions.Add(new PropertyGroupDescription("ProductName"));
             TransactionDetail = null;
             BrowserVisible = false;
             controller = await DialogCordinator.ShowProgressAsync(this, "Fetching Sales History", "Please wait...");
@@ -360,7 +360,7 @@ namespace PrileRel.Client.ViewModel
                             TransactionDetail = Transactions[0];
                             Cart = new ObservableCollection<ProductSaleDetailModel>(Transactions[0].Details);
                             GroupView = new ListCollectionView(Cart);
-                            GroupView.GroupDescriptions.Add(new PropertyGroupDescription("EventTicketName"));
+                            GroupView.GroupDescriptions.Add(new PropertyGroupDescription("ProductName"));
                             CartDetail = Transactions[0].Details.FirstOrDefault();
                             Report = GenerateHTML(TransactionDetail);
                         }

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Command;
-using PrileRel.Client.WebService;
 using MahApps.Metro.Controls.Dialogs;
 using PrileRel.Model;
 

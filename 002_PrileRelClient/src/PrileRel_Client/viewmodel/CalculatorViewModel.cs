@@ -2,8 +2,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using PrileRel.Client.Message;
 using PrileRel.Model;
-using PrileRel.Web.Constants;
-using PrileRel.Web.Constants.Method;
 using System;
 using System.Text;
 using System.Windows;

@@ -1,9 +1,8 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using MahApps.Metro.Controls.Dialogs;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json.Linq;
-using PrileRel.Client.Dialog;
 using PrileRel.Client.Message;
 using PrileRel.Model;
 using PrileRel.Service;
@@ -618,7 +617,7 @@ namespace PrileRel.Client.ViewModel
             Messenger.Default.Register<string>(this, PrileRel.Client.Message.Events.DoTransaction, async type =>
             {
 
-                string currentTimestamp = Extensions.ConvertToUnixTimestamp(DateTime.UtcNow).ToString();
+                string currentTimestamp = PrileRel.Utils.Extensions.ConvertToUnixTimestamp(DateTime.UtcNow).ToString();
                 string transactionID = string.Format("{0}{1}{2}{3}", currentTimestamp, AppSettings.STATION_ID,
                                                                 AppSettings.EMPLOYEE_ID, AppSettings.STATION_ID);
                 ProductSaleModel productSale = new ProductSaleModel();
