@@ -21,6 +21,12 @@ namespace PrileRel.Client.View
             htmlDocument.execCommand("Print", false, null);
         }
 
+        // choosing a sale shows it, as RowButtonPressCommand does
+        private void datagrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as ViewModel.TransactionViewModel).RowButtonPressCommand.Execute(datagrid.SelectedItem);
+        }
+
         private void btnMaximizeOrMinimize_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             if(btnMinimize.Visibility == Visibility.Collapsed)
