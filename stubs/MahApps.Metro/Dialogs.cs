@@ -57,7 +57,7 @@ namespace MahApps.Metro.Controls.Dialogs
         private static MessageDialogResult Show(string title, string message, MessageDialogStyle style)
         {
             var buttons = style == MessageDialogStyle.AffirmativeAndNegative ? MessageBoxButton.YesNo : MessageBoxButton.OK;
-            var result = Application.Current.Dispatcher.Invoke(() => MessageBox.Show(message, title, buttons));
+            var result = Application.Current.Dispatcher.Invoke(() => MessageBox.Show(string.IsNullOrEmpty(message) ? title : message, title, buttons));
             return result == MessageBoxResult.No ? MessageDialogResult.Negative : MessageDialogResult.Affirmative;
         }
     }

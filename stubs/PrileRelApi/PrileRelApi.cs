@@ -2,6 +2,7 @@
 // the routes that DataService and EventAPI call. Its state is kept in memory, seeded from seed.json.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using PrileRel.Model;
 using PrileRel.Utils;
@@ -41,7 +42,8 @@ namespace PrileRel.StubApi
                 return cashin == null ? 0 : linesSold(s => s.EmployeeID == employeeId && s.CashinID == cashin.RemoteKey);
             };
             Func<string> now = () => DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
-            Func<string, decimal> money = value => decimal.Parse(value, CultureInfo.InvariantCulture);
+            // a repeated form field (DataService sends credit_rendered twice) counts once, by its last value
+            Func<StringValues, decimal> money = values => decimal.Parse(values.Last(), CultureInfo.InvariantCulture);
 
             var app = WebApplication.CreateBuilder(args).Build();
 

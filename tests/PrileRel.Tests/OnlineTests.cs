@@ -147,12 +147,14 @@ namespace PrileRel.Tests
             Assert.True(line.RemoteKey > 0);
             Assert.Null(Wait<JObject>(callback => service.RefundAsync(callback, Mode.Standalone, line)).Item2);
             Assert.Single(Assert.Single(Pending()).Details);
+            Assert.Null(Wait<ProductSaleModel>(callback => service.DoLocalTransaction(callback, Mode.Offline, NewSale("credit", 20m))).Item2);
 
             data = await Sync();
-            Assert.Equal(1, (int)data["this_cashier"]);
+            Assert.Equal(2, (int)data["this_cashier"]);
             Assert.Empty(Pending());
-            var online = Wait<ProductSaleRootObject>(callback => service.ShowTransactionsAsync(callback, Mode.Online, "", Today));
-            var sale = Assert.Single(online.Item1.data);
+            var online = Wait<ProductSaleRootObject>(callback => service.ShowTransactionsAsync(callback, Mode.Online, "", Today)).Item1.data;
+            Assert.Equal(20m, online.Single(s => s.CashRendered == 0m).CreditRendered);
+            var sale = online.Single(s => s.CashRendered > 0m);
             Assert.Equal(6m, sale.ChangeAmount - 1m);
             Assert.True(sale.Details.Single(d => d.Price == 6m).Refunded);
             Assert.False(sale.Details.Single(d => d.Price == 12.5m).Refunded);

@@ -202,7 +202,6 @@ namespace PrileRel.Client.ViewModel
         {
             if (_syncTimer.IsEnabled)
             {
-                _syncTimer.Tick -= OnSyncTimerTick;
                 _syncTimer.Stop();
             }
         }
@@ -211,7 +210,6 @@ namespace PrileRel.Client.ViewModel
         {
             if (!_syncTimer.IsEnabled)
             {
-                _syncTimer.Tick += OnSyncTimerTick;
                 _syncTimer.Interval = TimeSpan.FromMinutes(AppSettings.SYNC_AFTER);
                 _syncTimer.Start();
             }
@@ -433,6 +431,7 @@ namespace PrileRel.Client.ViewModel
                 IsRightCommandVisible = false;
 
                 _syncTimer.Stop();
+                CashinMsg = string.Empty;
 
                 _ticketsViewModel.SomeCollection = null;
                 _cartViewModel.CartData = new ObservableCollection<CartModel>();
