@@ -24,6 +24,32 @@ namespace PrileRel.Tests
             Assert.All(sale.Details, d => Assert.Equal(d.CodeNumber.ToString(), d.Name));
             Assert.All(sale.Details, d => Assert.Equal(3, d.StationID));
             Assert.Equal(3, sale.Details.Select(d => d.CodeNumber).Distinct().Count());
+            Assert.Equal(service.GetLocalSalesByEmployeeAndCashin().Single().Details.Select(d => d.LocalKey), sale.Details.Select(d => d.LocalKey));
+        }
+
+        [Fact]
+        public async Task SalesAreFoundWithNoFilterGiven()
+        {
+            var sale = Sell(5m);
+            var db = new SQLiteAsyncConnection(AppSettings.DB_FILE);
+            var dao = new PrileRel.Services.Local.ProductSaleDAO();
+
+            Assert.Equal(sale.LocalKey, Assert.Single(await dao.GetAsyncLocalSalesBy(db, "", "", "", "")).LocalKey);
+            Assert.Single(await dao.GetAsyncLocalSalesAll(db, "", ""));
+            Assert.Single(dao.GetLocalSalesByEmployeeAndCashin(new SQLiteConnection(AppSettings.DB_FILE), "", ""));
+        }
+
+        [Fact]
+        public void SynchronousInsertsKeepTheRowAndGiveItsKey()
+        {
+            var db = new SQLiteConnection(AppSettings.DB_FILE);
+            Sell(5m);
+
+            int saleKey = new PrileRel.Services.Local.ProductSaleDAO().Insert(db, NewSale("cash", 2m));
+            Assert.Equal(2, saleKey);
+            Assert.Equal(2, db.Table<ProductSaleModel>().Count());
+            Assert.Equal(1, new CategoryDAO().Insert(db, new CategoryModel { RemoteKey = 1, Name = "Tickets" }));
+            Assert.Equal("Tickets", db.Table<CategoryModel>().Single().Name);
         }
 
         [Fact]

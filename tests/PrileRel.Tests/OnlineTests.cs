@@ -4,6 +4,7 @@ using PrileRel.Model;
 using PrileRel.Service.Remote;
 using PrileRel.StubApi;
 using PrileRel.Utils;
+using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,7 +81,7 @@ namespace PrileRel.Tests
         }
 
         [Fact]
-        public void LoginGivesTheEmployeeProductsAndPrintersAndKeepsPrinterNames()
+        public async Task LoginGivesTheEmployeeProductsAndPrintersAndKeepsPrinterNames()
         {
             var login = Login();
 
@@ -98,10 +99,16 @@ namespace PrileRel.Tests
             printers[0].PrinterName = "Star TSP100";
             Assert.True(Wait<bool>(callback => service.UpdatePrintersAsync(callback, printers)).Item1);
 
+            // a printer gone from the API is dropped, one new to this station is added
+            var db = new SQLiteAsyncConnection(AppSettings.DB_FILE);
+            await db.DeleteAsync(printers[1]);
+            await db.InsertAsync(new PrinterModel { RemoteKey = 9, Name = "Old" });
             Login();
             var kept = Wait<IEnumerable<PrinterModel>>(callback => service.GetPrintersAsync(callback)).Item1;
             Assert.Equal("Star TSP100", kept.Single(p => p.RemoteKey == printers[0].RemoteKey).PrinterName);
             Assert.Equal("Star TSP100", AppSettings.PRINTERS.Single(p => p.RemoteKey == printers[0].RemoteKey).PrinterName);
+            Assert.Equal(new[] { 1, 2 }, kept.Select(p => p.RemoteKey).OrderBy(k => k));
+            Assert.Equal(new[] { 1, 2 }, AppSettings.PRINTERS.Select(p => p.RemoteKey).OrderBy(k => k));
         }
 
         [Fact]
@@ -206,6 +213,24 @@ namespace PrileRel.Tests
 
             Assert.Equal(4, products.Count);
             Assert.Contains(products, p => p.Name == "Soda" && p.Price == 2.75m && p.CategoryName == "Drinks");
+
+            await api.StopAsync();
+            await Assert.ThrowsAnyAsync<Exception>(() => EventAPI.GetAsync());
+        }
+
+        [Fact]
+        public void CategoriesAreFetchedOnceWhenNoneAreKept()
+        {
+            Login();
+            AppSettings.IsOnline = true;
+
+            var fetched = Wait<IEnumerable<CategoryModel>>(callback => service.GetCategoriesAndProductsAsync(callback));
+            Assert.Null(fetched.Item2);
+            Assert.Equal(new[] { "Tickets", "Drinks" }, fetched.Item1.Select(c => c.Name));
+            Assert.Equal(new[] { "Soda", "Water" }, fetched.Item1.Last().Products.Select(p => p.Name));
+            var kept = Wait<IEnumerable<CategoryModel>>(callback => service.GetCategoriesAsync(callback)).Item1;
+            Assert.Equal(new[] { 1, 2 }, kept.Select(c => c.RemoteKey));
+            AppSettings.IsOnline = false;
         }
     }
 }

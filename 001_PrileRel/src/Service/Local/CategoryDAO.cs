@@ -32,6 +32,7 @@ namespace PrileRel.Service.Local
 
         public int Insert(SQLiteConnection dbConnection, CategoryModel data)
         {
+            dbConnection.Insert(data);
             var sqlQuery = "select last_insert_rowid()";
             var id = dbConnection.ExecuteScalar<int>(sqlQuery);
             return id;

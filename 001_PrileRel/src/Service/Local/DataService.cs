@@ -108,6 +108,15 @@ namespace PrileRel.Service
                 eventTickets = await new PrileRel.Service.Local.CategoryDAO().GetAsync(dbConnectionAsync);
                 if (eventTickets.Count() == 0 && AppSettings.IsOnline)
                 {
+                    try
+                    {
+                        eventTickets = (await EventAPI.GetAsync()).GroupBy(s => s.CategoryID).Select(s => new CategoryModel { RemoteKey = s.Key, Name = s.First().CategoryName, Products = s.ToList() }).ToList();
+                    }
+                    catch (Exception exception)
+                    {
+                        callback.Invoke(eventTickets, exception);
+                        return;
+                    }
                     foreach (var item in eventTickets)
                     {
                         await new PrileRel.Service.Local.CategoryDAO().InsertAsync(dbConnectionAsync,item);
@@ -188,7 +197,11 @@ namespace PrileRel.Service
                                     await dbConnectionAsync.DeleteAsync(printer);
                                 }
                             }
-                            AppSettings.PRINTERS = localPrintes;
+                            foreach (PrinterModel printer in result.printers.Where(s => s.LocalKey == 0))
+                            {
+                                await printerDAO.InsertAsync(dbConnectionAsync, printer);
+                            }
+                            AppSettings.PRINTERS = result.printers;
                         }
                     }
                     if (result.sales_last_id > 0 && result.sale_details_last_id > 0)
@@ -342,7 +355,8 @@ namespace PrileRel.Service
                         transaction_d.Name = codenumber.ToString();
                         transaction_d.StationID = Convert.ToInt32(AppSettings.STATION_ID);
                         transaction_d.CodeNumber = codenumber;
-                        int local_key = dbConnection.Insert(transaction_d);
+                        dbConnection.Insert(transaction_d);
+                        int local_key = dbConnection.ExecuteScalar<int>("select last_insert_rowid()");
                         transaction_d.LocalKey = local_key;
                     }
                 });

@@ -33,6 +33,7 @@ namespace PrileRel.Service.Remote
             }
             catch (Exception)
             {
+                throw;
             }
             return eventTickets;
         }

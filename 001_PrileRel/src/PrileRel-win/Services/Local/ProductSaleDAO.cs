@@ -83,7 +83,7 @@ namespace PrileRel.Services.Local
                 
             }
 
-            var query = "select * from product_sales where is_active=1 and " + string.Join(" and ", filters);
+            var query = "select * from product_sales where is_active=1" + string.Concat(filters.Select(f => " and " + f));
 
             var ticektSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
 
@@ -122,7 +122,7 @@ namespace PrileRel.Services.Local
                 args.Add(cashinID);
             }
 
-            var query = "select * from product_sales where " + string.Join(" and ", filters);
+            var query = "select * from product_sales" + (filters.Count > 0 ? " where " + string.Join(" and ", filters) : "");
 
             var ticektSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
 
@@ -161,7 +161,7 @@ namespace PrileRel.Services.Local
                 args.Add(cashinID);
             }
 
-            var query = "select * from product_sales where " + string.Join(" and ", filters);
+            var query = "select * from product_sales" + (filters.Count > 0 ? " where " + string.Join(" and ", filters) : "");
 
             var ticektSales = dbConnectionAsync.Query<ProductSaleModel>(query, args.ToArray());
 
@@ -186,7 +186,7 @@ namespace PrileRel.Services.Local
 
         public int Insert(SQLiteConnection dbConnection, ProductSaleModel data)
         {
-
+            dbConnection.Insert(data);
             var query = "select last_insert_rowid()";
             return dbConnection.ExecuteScalar<int>(query);
 
