@@ -160,6 +160,7 @@ namespace PrileRel.Client.ViewModel
         public ConfigurationViewModel(IDataService dataService)
         {
             _dataService = dataService;
+            _Printers = new ObservableCollection<PrinterModel>();
             _printButtonPressCommand = new RelayCommand<string>(PrintButtonPress, CanPrintButtonPress);
             _refundButtonPressCommand = new RelayCommand<string>(RefundButtonPress, CanRefundButtonPress);
             _closeButtonPressCommand = new RelayCommand<Window>(CloseButtonPress, CanCloseButtonPress);
@@ -203,6 +204,10 @@ namespace PrileRel.Client.ViewModel
                         SystemPrinter = "";
                     }
                 }
+                else
+                {
+                    await DialogCordinator.ShowMessageAsync(this, "Unable to load the printers.", err.Message);
+                }
             });
         }
 
@@ -224,6 +229,10 @@ namespace PrileRel.Client.ViewModel
                 _dataService.RefundAsync(
                 async (result1, err) =>
                 {
+                    if (err != null)
+                    {
+                        await DialogCordinator.ShowMessageAsync(this, "Unable to refund.", err.Message);
+                    }
                 }, Mode.MANUAL, obj);
             }
         }
@@ -262,6 +271,14 @@ namespace PrileRel.Client.ViewModel
             }
             _dataService.UpdatePrintersAsync(async (result1, err) =>
             {
+                if (err != null)
+                {
+                    await DialogCordinator.ShowMessageAsync(this, "Unable to save the printers.", err.Message);
+                }
+                else
+                {
+                    AppSettings.PRINTERS = printers;
+                }
             }, printers);
         }
 

@@ -121,7 +121,7 @@ namespace PrileRel.Client.ViewModel
                 }
                 else
                 {
-                    _pindisplay = null;
+                    PinDisplay = null;
                     return;
                 }
                 

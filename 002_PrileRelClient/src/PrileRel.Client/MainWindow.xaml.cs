@@ -165,6 +165,12 @@ namespace PrileRel.Client
         {
             ReceiptPrintDocument receiptPrintDocument = new ReceiptPrintDocument(productSale);
 
+            // a first layout on a blank bitmap sets ticketHeight from this receipt
+            using (Drawing.Bitmap bitmap = new Drawing.Bitmap(ticketWidth, 1))
+            using (Drawing.Graphics gfx = Drawing.Graphics.FromImage(bitmap))
+            {
+                OnReceiptPrintPageEvent(receiptPrintDocument, new PrintPageEventArgs(gfx, Drawing.Rectangle.Empty, Drawing.Rectangle.Empty, receiptPrintDocument.DefaultPageSettings), productSale);
+            }
             PaperSize paperSize = new PaperSize("", ticketWidth, ticketHeight);
 
             receiptPrintDocument.DefaultPageSettings.Landscape = false;
@@ -186,7 +192,7 @@ namespace PrileRel.Client
             }
             else
             {
-                receiptPrintDocument.DefaultPageSettings.PrinterSettings.PrinterName = "Microsoft Print To PDF";
+                receiptPrintDocument.DefaultPageSettings.PrinterSettings.PrinterName = AppSettings.PRINTERS.Where(s => s.IsDefaultPrinter).Select(s => s.PrinterName).FirstOrDefault();
             }
 
             receiptPrintDocument.Print();

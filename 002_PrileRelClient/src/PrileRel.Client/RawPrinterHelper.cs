@@ -245,6 +245,7 @@ namespace PrileRel.Client
             // Read contents of the file into the array.
             Int32 nLength = Convert.ToInt32(fs.Length);
             bytes = br.ReadBytes(nLength);
+            br.Close();
 
             // Allocate some unmanaged memory for those bytes.
             ptrUnmanagedBytes = Marshal.AllocCoTaskMem(nLength);
@@ -275,17 +276,17 @@ namespace PrileRel.Client
             IntPtr pBytes;
             Int32 dwCount;
 
-            // How many characters in the string.
-            dwCount = szString.Length;
+            // How many bytes the string takes as ANSI text.
+            dwCount = System.Text.Encoding.Default.GetByteCount(szString);
 
             // Assume that the printer is expecting ANSI text, and then convert
             // the string to ANSI text.
             pBytes = Marshal.StringToCoTaskMemAnsi(szString);
 
             // Send the converted ANSI string to the printer.
-            SendBytesToPrinter(szPrinterName, pBytes, dwCount);
+            bool success = SendBytesToPrinter(szPrinterName, pBytes, dwCount);
             Marshal.FreeCoTaskMem(pBytes);
-            return true;
+            return success;
         }
         #endregion
     }    

@@ -114,7 +114,7 @@ namespace PrileRel.Client.View
             RegistryKey key = Registry.CurrentUser.OpenSubKey(HeaderFooterKeyPath, true);
             if (key == null)
             {
-                key = Registry.LocalMachine.OpenSubKey(HeaderFooterKeyPath, true);
+                key = Registry.CurrentUser.CreateSubKey(HeaderFooterKeyPath);
             }
 
             key.SetValue("font", "Verdana");
@@ -136,7 +136,7 @@ namespace PrileRel.Client.View
             RegistryKey key = Registry.CurrentUser.OpenSubKey(HeaderFooterKeyPath, true);
             if (key == null)
             {
-                key = Registry.LocalMachine.OpenSubKey(HeaderFooterKeyPath, true);
+                key = Registry.CurrentUser.CreateSubKey(HeaderFooterKeyPath);
             }
 
             key.SetValue("font", "Verdana");

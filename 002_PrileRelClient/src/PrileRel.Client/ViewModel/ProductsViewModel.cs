@@ -49,7 +49,7 @@ namespace PrileRel.Client.ViewModel
         public ICommand TicketButtonPressCommand
         {
             get { return ticketButtonPressCommand; }
-            set { TicketButtonPressCommand = value; }
+            set { ticketButtonPressCommand = value as RelayCommand<ProductModel>; }
         }
 
         /// <summary>
@@ -62,8 +62,9 @@ namespace PrileRel.Client.ViewModel
 
             Messenger.Default.Register<string>(this, PrileRel.Client.Message.Events.FetchEventTickets, (param) =>
             {
-                _someCollection = CollectionViewSource.GetDefaultView(AppSettings.PRODUCTS);
+                SomeCollection = CollectionViewSource.GetDefaultView(AppSettings.PRODUCTS);
                 PropertyGroupDescription groupDescription = new PropertyGroupDescription("CategoryName");
+                _someCollection.GroupDescriptions.Clear();
                 _someCollection.GroupDescriptions.Add(groupDescription);
             });
 

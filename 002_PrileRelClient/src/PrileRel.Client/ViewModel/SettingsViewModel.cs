@@ -21,24 +21,24 @@ namespace PrileRel.Client.ViewModel
         public System.Windows.Input.ICommand CashInButtonPressCommand
         {
             get { return cashInButtonPressCommand; }
-            set { CashInButtonPressCommand = value; }
+            set { cashInButtonPressCommand = value as RelayCommand<string>; }
         }
         public System.Windows.Input.ICommand CashOutButtonPressCommand
         {
             get { return cashOutButtonPressCommand; }
-            set { CashOutButtonPressCommand = value; }
+            set { cashOutButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public System.Windows.Input.ICommand RequestsButtonPressCommand
         {
             get { return requestsButtonPressCommand; }
-            set { RequestsButtonPressCommand = value; }
+            set { requestsButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public System.Windows.Input.ICommand LogOutButtonPressCommand
         {
             get { return logOutButtonPressCommand; }
-            set { LogOutButtonPressCommand = value; }
+            set { logOutButtonPressCommand = value as RelayCommand<string>; }
         }
 
         // Instantiate new ViewModel using DataService class

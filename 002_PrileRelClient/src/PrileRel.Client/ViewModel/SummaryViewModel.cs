@@ -56,13 +56,13 @@ namespace PrileRel.Client.ViewModel
         public System.Windows.Input.ICommand CloseButtonPressCommand
         {
             get { return _closeButtonPressCommand; }
-            set { CloseButtonPressCommand = value; }
+            set { _closeButtonPressCommand = value as RelayCommand<Window>; }
         }
 
         public System.Windows.Input.ICommand CashoutButtonPressCommand
         {
             get { return _CashoutButtonPressCommand; }
-            set { CashoutButtonPressCommand = value; }
+            set { _CashoutButtonPressCommand = value as RelayCommand<Window>; }
         }
         public SummaryViewModel(IDataService dataService)
         {

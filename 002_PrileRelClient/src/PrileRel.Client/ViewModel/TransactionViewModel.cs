@@ -240,6 +240,7 @@ namespace PrileRel.Client.ViewModel
             BrowserVisible = false;
             var result = await DialogCordinator.ShowMessageAsync(this, string.Empty, string.Format("${0:0.00} wil be refunded, Are you sure you want to refund '{1}' ?", obj.Price, obj.ProductName),
                 MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings { AffirmativeButtonText = "Yes", NegativeButtonText = "No" });
+            BrowserVisible = true;
             if (result == MessageDialogResult.Affirmative)
             {
                 _dataService.RefundAsync(async (result1, err) =>
@@ -306,6 +307,7 @@ namespace PrileRel.Client.ViewModel
                 var result = await DialogCordinator.ShowMessageAsync(this, string.Empty, (!string.IsNullOrEmpty(obj) && obj == "refund") ?
                     string.Format("${0:0.00} will be refunded, Are you sure you want to refund the transaction ? ", Cart.Where(s => s.Refunded == false).Sum(s => s.Price)) : "Are you sure you want to void this transaction ?",
                     MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings { AffirmativeButtonText = "Yes", NegativeButtonText = "No" });
+                BrowserVisible = true;
                 if (result == MessageDialogResult.Affirmative)
                 {
                     _dataService.VoidAsync(async (result1, err) =>
@@ -358,7 +360,7 @@ namespace PrileRel.Client.ViewModel
                         if (Transactions.Count > 0)
                         {
                             TransactionDetail = Transactions[0];
-                            Cart = new ObservableCollection<ProductSaleDetailModel>(Transactions[0].Details);
+                            Cart = new ObservableCollection<ProductSaleDetailModel>(Transactions[0].Details.Where(s => s.Refunded == false).ToList());
                             GroupView = new ListCollectionView(Cart);
                             GroupView.GroupDescriptions.Add(new PropertyGroupDescription("ProductName"));
                             CartDetail = Transactions[0].Details.FirstOrDefault();
@@ -417,7 +419,7 @@ namespace PrileRel.Client.ViewModel
             strBuilder.Append("</thead>");
             strBuilder.Append("<tbody>");
             int counter = 0;
-            foreach (var salesitem in tdModel.Details.GroupBy(s => s.ProductID).ToList())
+            foreach (var salesitem in tdModel.Details.Where(s => s.Refunded == false).GroupBy(s => s.ProductID).ToList())
             {
                 if (salesitem.Count() > 0)
                 {

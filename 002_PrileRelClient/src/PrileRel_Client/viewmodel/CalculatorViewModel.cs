@@ -29,55 +29,55 @@ namespace PrileRel.Client.ViewModel
         public ICommand SignButtonPressCommand
         {
             get { return signButtonPressCommand; }
-            set { SignButtonPressCommand = value; }
+            set { signButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand CreditButtonPressCommand
         {
             get { return creditButtonPressCommand; }
-            set { CreditButtonPressCommand = value; }
+            set { creditButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand CashButtonPressCommand
         {
             get { return cashButtonPressCommand; }
-            set { CashButtonPressCommand = value; }
+            set { cashButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand ExactButtonPressCommand
         {
             get { return exactButtonPressCommand; }
-            set { ExactButtonPressCommand = value; }
+            set { exactButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand ClearButtonPressCommand
         {
             get { return clearButtonPressCommand; }
-            set { ClearButtonPressCommand = value; }
+            set { clearButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand DigitButtonPressCommand
         {
             get { return digitButtonPressCommand; }
-            set { DigitButtonPressCommand = value; }
+            set { digitButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand DrawerButtonPressCommand
         {
             get { return drawerButtonPressCommand; }
-            set { DrawerButtonPressCommand = value; }
+            set { drawerButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand SettingButtonPressCommand
         {
             get { return setttingButtonPressCommand; }
-            set { SettingButtonPressCommand = value; }
+            set { setttingButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand TransactionsButtonPressCommand
         {
             get { return transactionsButtonPressCommand; }
-            set { TransactionsButtonPressCommand = value; }
+            set { transactionsButtonPressCommand = value as RelayCommand<string>; }
         }
 
 

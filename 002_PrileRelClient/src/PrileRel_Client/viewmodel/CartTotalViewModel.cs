@@ -39,6 +39,7 @@ namespace PrileRel.Client.ViewModel
                 {
                     _cartTotalCollection.Add(new CartTotalModel
                     {
+                        id = total.id,
                         TotalPrice = total.TotalPrice
                     });
                 }

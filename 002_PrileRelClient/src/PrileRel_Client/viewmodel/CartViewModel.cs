@@ -29,7 +29,7 @@ namespace PrileRel.Client.ViewModel
         public ICommand RowButtonPressCommand
         {
             get { return rowButtonPressCommand; }
-            set { RowButtonPressCommand = value; }
+            set { rowButtonPressCommand = value as RelayCommand<CartModel>; }
         }
 
         public CartViewModel()

@@ -220,7 +220,6 @@ namespace PrileRel.Client.ViewModel
             StopTimer();
             if (!IsOnline)
             {
-                if (displayWaitDialog) await controller.CloseAsync();
     
                 callback(false);
                 return;
@@ -248,7 +247,7 @@ namespace PrileRel.Client.ViewModel
                               StartTimer();
                               if (displayWaitDialog)
                                   await controller.CloseAsync();
-                              callback(true);
+                              callback(!t.IsFaulted && taskList.Cast<Task<bool>>().All(s => s.Result));
                           }); // whenAll_End
                        }
                        else
