@@ -186,6 +186,7 @@ namespace PrileRel.Services.Local
 
         public int Insert(SQLiteConnection dbConnection, ProductSaleModel data)
         {
+
             dbConnection.Insert(data);
             var query = "select last_insert_rowid()";
             return dbConnection.ExecuteScalar<int>(query);
