@@ -206,6 +206,7 @@ namespace PrileRel.Client.ViewModel
                 }
                 else
                 {
+                    Printers = new ObservableCollection<PrinterModel>(AppSettings.PRINTERS);
                     await DialogCordinator.ShowMessageAsync(this, "Unable to load the printers.", err.Message);
                 }
             });
