@@ -107,7 +107,7 @@ namespace PrileRel.Model
         {
             get
             {
-                return (decimal)Details.Where(s => !s.Refunded).Count();
+                return Details.Where(s => !s.Refunded).Count();
             }
         }
 

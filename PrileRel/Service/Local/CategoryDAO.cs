@@ -33,17 +33,13 @@ namespace PrileRel.Service.Local
         public int Insert(SQLiteConnection dbConnection, CategoryModel data)
         {
             dbConnection.Insert(data);
-            var sqlQuery = "select last_insert_rowid()";
-            var id = dbConnection.ExecuteScalar<int>(sqlQuery);
-            return id;
+            return dbConnection.ExecuteScalar<int>("select last_insert_rowid()");
         }
 
         public async Task<int> InsertAsync(SQLiteAsyncConnection dbConnectionAsync, CategoryModel data)
         {
             await dbConnectionAsync.InsertAsync(data);
-            var sqlQuery = "select last_insert_rowid()";
-            var id = await dbConnectionAsync.ExecuteScalarAsync<int>(sqlQuery);
-            return id;
+            return await dbConnectionAsync.ExecuteScalarAsync<int>("select last_insert_rowid()");
         }
 
         public bool Update(SQLiteConnection dbConnection, CategoryModel data)

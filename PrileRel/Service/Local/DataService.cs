@@ -18,14 +18,14 @@ namespace PrileRel.Service
 {
     public class DataService : IDataService
     {
-        private SQLite.SQLiteAsyncConnection dbConnectionAsync;
+        private SQLiteAsyncConnection dbConnectionAsync;
         private SQLiteConnection dbConnection;
 
         JsonSerializerSettings serializerSettings = new JsonSerializerSettings()
         {
             ContractResolver = new CustomContractResolver(serialize: false)
         };
-        JsonSerializerSettings dezerializerSettings = new JsonSerializerSettings()
+        JsonSerializerSettings deserializerSettings = new JsonSerializerSettings()
         {
             ContractResolver = new CustomContractResolver(serialize: true)
         };
@@ -89,42 +89,42 @@ namespace PrileRel.Service
             Action<IEnumerable<CategoryModel>, Exception> callback,
             Mode mode = Mode.Offline)
         {
-            IEnumerable<CategoryModel> eventTickets = new List<CategoryModel>();
+            IEnumerable<CategoryModel> categories = new List<CategoryModel>();
             if (mode != Mode.Online)
             {
-                eventTickets = await new PrileRel.Service.Local.CategoryDAO().GetAsync(dbConnectionAsync);
+                categories = await new CategoryDAO().GetAsync(dbConnectionAsync);
             }
-            callback.Invoke(eventTickets, null);
+            callback.Invoke(categories, null);
         }
 
         public async void GetCategoriesAndProductsAsync(
             Action<IEnumerable<CategoryModel>, Exception> callback,
             Mode mode = Mode.Offline)
         {
-            IEnumerable<CategoryModel> eventTickets = new List<CategoryModel>();
+            IEnumerable<CategoryModel> categories = new List<CategoryModel>();
 
             if (mode != Mode.Online)
             {
-                eventTickets = await new PrileRel.Service.Local.CategoryDAO().GetAsync(dbConnectionAsync);
-                if (eventTickets.Count() == 0 && AppSettings.IsOnline)
+                categories = await new CategoryDAO().GetAsync(dbConnectionAsync);
+                if (categories.Count() == 0 && AppSettings.IsOnline)
                 {
                     try
                     {
-                        eventTickets = (await EventAPI.GetAsync()).GroupBy(s => s.CategoryID).Select(s => new CategoryModel { RemoteKey = s.Key, Name = s.First().CategoryName, Products = s.ToList() }).ToList();
+                        categories = (await EventAPI.GetAsync()).GroupBy(s => s.CategoryID).Select(s => new CategoryModel { RemoteKey = s.Key, Name = s.First().CategoryName, Products = s.ToList() }).ToList();
                     }
                     catch (Exception exception)
                     {
-                        callback.Invoke(eventTickets, exception);
+                        callback.Invoke(categories, exception);
                         return;
                     }
-                    foreach (var item in eventTickets)
+                    foreach (var item in categories)
                     {
-                        await new PrileRel.Service.Local.CategoryDAO().InsertAsync(dbConnectionAsync,item);
+                        await new CategoryDAO().InsertAsync(dbConnectionAsync,item);
                     }
 
                 }
             }
-            callback.Invoke(eventTickets, null);
+            callback.Invoke(categories, null);
         }
 
         public async void ValidateTicketAsync(
@@ -170,12 +170,12 @@ namespace PrileRel.Service
                 var response = await restClient.ExecutePostTaskAsync(request);
                 if (response != null)
                 {
-                    result = JsonConvert.DeserializeObject<LoginRootObject>(response.Content, dezerializerSettings);
+                    result = JsonConvert.DeserializeObject<LoginRootObject>(response.Content, deserializerSettings);
                     if (result.printers != null && result.printers.Count() > 0)
                     {
                         PrinterDAO printerDAO = new PrinterDAO();
-                        var localPrintes = await dbConnectionAsync.Table<PrinterModel>().ToListAsync();
-                        if (localPrintes.Count == 0)
+                        var localPrinters = await dbConnectionAsync.Table<PrinterModel>().ToListAsync();
+                        if (localPrinters.Count == 0)
                         {
                             foreach (PrinterModel printer in result.printers)
                             {
@@ -183,14 +183,14 @@ namespace PrileRel.Service
                             }
                             AppSettings.PRINTERS = result.printers;
                         } else {
-                            foreach (PrinterModel printer in localPrintes)
+                            foreach (PrinterModel printer in localPrinters)
                             {
-                                var localPrinter = result.printers.Where(s => s.RemoteKey == printer.RemoteKey).FirstOrDefault();
-                                if (localPrinter != null)
+                                var remotePrinter = result.printers.Where(s => s.RemoteKey == printer.RemoteKey).FirstOrDefault();
+                                if (remotePrinter != null)
                                 {
-                                    localPrinter.LocalKey = printer.LocalKey;
-                                    localPrinter.PrinterName = printer.PrinterName;
-                                    await dbConnectionAsync.UpdateAsync(localPrinter);
+                                    remotePrinter.LocalKey = printer.LocalKey;
+                                    remotePrinter.PrinterName = printer.PrinterName;
+                                    await dbConnectionAsync.UpdateAsync(remotePrinter);
                                 }
                                 else
                                 {
@@ -242,7 +242,7 @@ namespace PrileRel.Service
                     var response = await restClient.ExecutePostTaskAsync(request);
                     if (response != null)
                     {
-                        result = JsonConvert.DeserializeObject<CashinRootObject>(response.Content, dezerializerSettings);
+                        result = JsonConvert.DeserializeObject<CashinRootObject>(response.Content, deserializerSettings);
                     }
                 }
                 catch (Exception exception)
@@ -272,7 +272,7 @@ namespace PrileRel.Service
                     var response = await restClient.ExecutePostTaskAsync(request);
                     if (response != null)
                     {
-                        result = JsonConvert.DeserializeObject<CashinRootObject>(response.Content, dezerializerSettings);
+                        result = JsonConvert.DeserializeObject<CashinRootObject>(response.Content, deserializerSettings);
                     }
                 }
                 catch (Exception exception)
@@ -356,8 +356,7 @@ namespace PrileRel.Service
                         transaction_d.StationID = Convert.ToInt32(AppSettings.STATION_ID);
                         transaction_d.CodeNumber = codenumber;
                         dbConnection.Insert(transaction_d);
-                        int local_key = dbConnection.ExecuteScalar<int>("select last_insert_rowid()");
-                        transaction_d.LocalKey = local_key;
+                        transaction_d.LocalKey = dbConnection.ExecuteScalar<int>("select last_insert_rowid()");
                     }
                 });
             }
@@ -441,7 +440,7 @@ namespace PrileRel.Service
                     var response = await restClient.ExecuteGetTaskAsync(request);
                     if (response != null)
                     {
-                        result = JsonConvert.DeserializeObject<ProductSaleRootObject>(response.Content, dezerializerSettings);
+                        result = JsonConvert.DeserializeObject<ProductSaleRootObject>(response.Content, deserializerSettings);
                     }
                 }
                 catch (Exception exception)

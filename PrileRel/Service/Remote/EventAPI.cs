@@ -22,12 +22,12 @@ namespace PrileRel.Service.Remote
                 var response = await client.ExecuteGetTaskAsync(request);
                 if (response != null)
                 {
-                    JsonSerializerSettings dezerializerSettings = new JsonSerializerSettings()
+                    JsonSerializerSettings deserializerSettings = new JsonSerializerSettings()
                     {
                         ContractResolver = new CustomContractResolver(serialize: true)
                     };
                     JObject objectData = JObject.Parse(response.Content);
-                    eventTickets = JsonConvert.DeserializeObject<List<ProductModel>>(objectData["data"]["tickets"].ToString(), dezerializerSettings);
+                    eventTickets = JsonConvert.DeserializeObject<List<ProductModel>>(objectData["data"]["tickets"].ToString(), deserializerSettings);
                 }
 
             }

@@ -19,20 +19,18 @@ namespace PrileRel.Services.Local
 
         public async Task<bool> DeleteAsync(SQLiteAsyncConnection dbConnectionAsync, int id)
         {
-            var v = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("delete from product_sales where local_key=" + id);
-            return Convert.ToBoolean(true);
+            await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("delete from product_sales where local_key=" + id);
+            return true;
         }
 
         public IEnumerable<ProductSaleModel> Get(SQLiteConnection dbConnection)
         {
-            var v = new List<ProductSaleModel>();
-            return v;
+            return new List<ProductSaleModel>();
         }
 
         public async Task<IEnumerable<ProductSaleModel>> GetAsync(SQLiteAsyncConnection dbConnectionAsync)
         {
-            var p = await dbConnectionAsync.Table<ProductSaleModel>().ToListAsync();
-            return p;
+            return await dbConnectionAsync.Table<ProductSaleModel>().ToListAsync();
         }
 
 
@@ -41,9 +39,9 @@ namespace PrileRel.Services.Local
             var details = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("select * from product_sale_details where synced_at is null");
             var sales = await dbConnectionAsync.QueryAsync<ProductSaleModel>("select * from product_sales");
 
-            foreach (var ticektSale in sales)
+            foreach (var ticketSale in sales)
             {
-                ticektSale.Details = details.Where(s => s.ProductSaleID == ticektSale.LocalKey).ToList();
+                ticketSale.Details = details.Where(s => s.ProductSaleID == ticketSale.LocalKey).ToList();
             }
 
             return sales.Where(s => s.Details.Count() > 0 || s.IsActive == false).ToList();
@@ -85,9 +83,9 @@ namespace PrileRel.Services.Local
 
             var query = "select * from product_sales where is_active=1" + string.Concat(filters.Select(f => " and " + f));
 
-            var ticektSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
+            var ticketSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
 
-            foreach (var item in ticektSales)
+            foreach (var item in ticketSales)
             {
                 var details = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("select * from product_sale_details where refunded=0 and product_sale_id=" + item.LocalKey); 
                 item.Details = details;
@@ -103,7 +101,7 @@ namespace PrileRel.Services.Local
                 }
             }
 
-            return ticektSales.Where(s => s.Details.Count() > 0).ToList();
+            return ticketSales.Where(s => s.Details.Count() > 0).ToList();
         }
 
         public async Task<IEnumerable<ProductSaleModel>> GetAsyncLocalSalesAll(SQLiteAsyncConnection dbConnectionAsync,string employee_id, string cashinID)
@@ -124,9 +122,9 @@ namespace PrileRel.Services.Local
 
             var query = "select * from product_sales" + (filters.Count > 0 ? " where " + string.Join(" and ", filters) : "");
 
-            var ticektSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
+            var ticketSales = await dbConnectionAsync.QueryAsync<ProductSaleModel>(query, args.ToArray());
 
-            foreach (var item in ticektSales)
+            foreach (var item in ticketSales)
             {
                 var details = await dbConnectionAsync.QueryAsync<ProductSaleDetailModel>("select * from product_sale_details where product_sale_id=" + item.LocalKey);
                 item.Details = details;
@@ -142,10 +140,10 @@ namespace PrileRel.Services.Local
                 }
             }
 
-            return ticektSales.Where(s => s.Details.Count() > 0).ToList();
+            return ticketSales.Where(s => s.Details.Count() > 0).ToList();
         }
 
-        public IEnumerable<ProductSaleModel> GetLocalSalesByEmployeeAndCashin(SQLiteConnection dbConnectionAsync, string employee_id, string cashinID)
+        public IEnumerable<ProductSaleModel> GetLocalSalesByEmployeeAndCashin(SQLiteConnection dbConnection, string employee_id, string cashinID)
         {
             var filters = new List<string>();
             var args = new List<object>();
@@ -163,11 +161,11 @@ namespace PrileRel.Services.Local
 
             var query = "select * from product_sales" + (filters.Count > 0 ? " where " + string.Join(" and ", filters) : "");
 
-            var ticektSales = dbConnectionAsync.Query<ProductSaleModel>(query, args.ToArray());
+            var ticketSales = dbConnection.Query<ProductSaleModel>(query, args.ToArray());
 
-            foreach (var item in ticektSales)
+            foreach (var item in ticketSales)
             {
-                var details = dbConnectionAsync.Query<ProductSaleDetailModel>("select * from product_sale_details where product_sale_id=" + item.LocalKey);
+                var details = dbConnection.Query<ProductSaleDetailModel>("select * from product_sale_details where product_sale_id=" + item.LocalKey);
                 item.Details = details;
 
                 foreach (var d in item.Details)
@@ -181,15 +179,14 @@ namespace PrileRel.Services.Local
                 }
             }
 
-            return ticektSales.Where(s => s.Details.Count() > 0).ToList();
+            return ticketSales.Where(s => s.Details.Count() > 0).ToList();
         }
 
         public int Insert(SQLiteConnection dbConnection, ProductSaleModel data)
         {
 
             dbConnection.Insert(data);
-            var query = "select last_insert_rowid()";
-            return dbConnection.ExecuteScalar<int>(query);
+            return dbConnection.ExecuteScalar<int>("select last_insert_rowid()");
 
            
 
