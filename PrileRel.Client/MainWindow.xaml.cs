@@ -102,25 +102,25 @@ namespace PrileRel.Client
                     {
                         bool is_cashout = (action == "CashOut");
 
-                        MetroWindow SmyW = new MetroWindow();
-                        SmyW.Title = "Cash Out Summary";
-                        SmyW.Width = 420;
-                        SmyW.Height = 740;
-                        SmyW.MaxWidth = 420;
-                        SmyW.MaxHeight = 740;
-                        SmyW.MinWidth = 420;
-                        SmyW.MinHeight = 740;
-                        SmyW.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                        SmyW.ResizeMode = ResizeMode.NoResize;
-                        SmyW.Content = new SummaryView();
+                        MetroWindow summaryWindow = new MetroWindow();
+                        summaryWindow.Title = "Cash Out Summary";
+                        summaryWindow.Width = 420;
+                        summaryWindow.Height = 740;
+                        summaryWindow.MaxWidth = 420;
+                        summaryWindow.MaxHeight = 740;
+                        summaryWindow.MinWidth = 420;
+                        summaryWindow.MinHeight = 740;
+                        summaryWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                        summaryWindow.ResizeMode = ResizeMode.NoResize;
+                        summaryWindow.Content = new SummaryView();
 
                         if (is_cashout)
                         {
-                            SmyW.Tag = 1;
+                            summaryWindow.Tag = 1;
                         }
 
-                        SmyW.Loaded += SummaryView_Loaded;
-                        SmyW.ShowDialog();
+                        summaryWindow.Loaded += SummaryView_Loaded;
+                        summaryWindow.ShowDialog();
                     }));
                 });
 
@@ -128,19 +128,19 @@ namespace PrileRel.Client
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        MetroWindow W = new MetroWindow();
-                        W.Title = "Sales History";
-                        W.Width = 1020;
-                        W.Height = 740;
-                        W.MaxWidth = 1020;
-                        W.MaxHeight = 740;
-                        W.MinWidth = 1020;
-                        W.MinHeight = 740;
-                        W.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                        W.ResizeMode = ResizeMode.NoResize;
-                        W.Content = new View.Tx();
-                        W.Loaded += W_Loaded;
-                        W.ShowDialog();
+                        MetroWindow txWindow = new MetroWindow();
+                        txWindow.Title = "Sales History";
+                        txWindow.Width = 1020;
+                        txWindow.Height = 740;
+                        txWindow.MaxWidth = 1020;
+                        txWindow.MaxHeight = 740;
+                        txWindow.MinWidth = 1020;
+                        txWindow.MinHeight = 740;
+                        txWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                        txWindow.ResizeMode = ResizeMode.NoResize;
+                        txWindow.Content = new View.Tx();
+                        txWindow.Loaded += TxWindow_Loaded;
+                        txWindow.ShowDialog();
                     }));
                 });
 
@@ -257,18 +257,18 @@ namespace PrileRel.Client
                 adjustedRectangle.Y += lineT;
 
                 //TOR
-                gfx.DrawString(printer.TopOfReceiptText, fontHeader2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(printer.TopOfReceiptText, fontHeader2, fontColor, adjustedRectangle, format);
                 adjustedRectangle.Y += hHeadline + lineH3;
 
                 format.Alignment = Drawing.StringAlignment.Near;
 
-                gfx.DrawString(string.Format("Trans ID : {0}", data.TransactionID), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("Trans ID : {0}", data.TransactionID), fontSmall2, fontColor, adjustedRectangle, format);
                 adjustedRectangle.Y += lineH3;
 
-                gfx.DrawString(string.Format("Date & Time : {0} {1}", DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString()), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("Date & Time : {0} {1}", DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString()), fontSmall2, fontColor, adjustedRectangle, format);
                 adjustedRectangle.Y += lineH3;
 
-                gfx.DrawString(string.Format("Seller : {0}", ExtractInitialsFromName(AppSettings.EMPLOYEE_NAME)).PadRight(10), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("Seller : {0}", ExtractInitialsFromName(AppSettings.EMPLOYEE_NAME)).PadRight(10), fontSmall2, fontColor, adjustedRectangle, format);
                 format.Alignment = Drawing.StringAlignment.Near;
 
                 adjustedRectangle.Y += lineH3 * 1.5f;
@@ -277,17 +277,17 @@ namespace PrileRel.Client
                 adjustedRectangle.Y += 5;
 
                 //PROD LINES
-                gfx.DrawString("SR.", fontSmall, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString("SR.", fontSmall, fontColor, adjustedRectangle, format);
                 adjustedRectangle.X += 30;
 
-                gfx.DrawString("Product", fontSmall, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString("Product", fontSmall, fontColor, adjustedRectangle, format);
                 adjustedRectangle.X += 180;
 
-                gfx.DrawString("QTY", fontSmall, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString("QTY", fontSmall, fontColor, adjustedRectangle, format);
                 adjustedRectangle.X = 10;
 
                 format.Alignment = Drawing.StringAlignment.Far;
-                gfx.DrawString("Price", fontSmall, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString("Price", fontSmall, fontColor, adjustedRectangle, format);
                 adjustedRectangle.Y += lineH3;
 
                 adjustedRectangle.X = 10;
@@ -312,18 +312,18 @@ namespace PrileRel.Client
                         adjustedRectangle.Y += 10;
                     }
 
-                    gfx.DrawString(i.ToString() + ".", fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                    gfx.DrawString(i.ToString() + ".", fontSmall2, fontColor, adjustedRectangle, format);
                     adjustedRectangle.X += 30;
 
-                    gfx.DrawString(chosen_detail.ProductName, fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                    gfx.DrawString(chosen_detail.ProductName, fontSmall2, fontColor, adjustedRectangle, format);
                     adjustedRectangle.X += 180;
 
-                    gfx.DrawString(detail.Count().ToString(), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                    gfx.DrawString(detail.Count().ToString(), fontSmall2, fontColor, adjustedRectangle, format);
                     adjustedRectangle.X = 10;
 
                     format.Alignment = Drawing.StringAlignment.Far;
 
-                    gfx.DrawString(string.Format("${0:#.00}", Convert.ToDecimal(chosen_detail.Price * detail.Count())), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                    gfx.DrawString(string.Format("${0:#.00}", chosen_detail.Price * detail.Count()), fontSmall2, fontColor, adjustedRectangle, format);
 
                     i++;
                 }
@@ -336,60 +336,60 @@ namespace PrileRel.Client
                 adjustedRectangle.X = 10;
 
                 format.Alignment = Drawing.StringAlignment.Near;
-                gfx.DrawString(string.Format("Grand Total ($) : "), fontSmall, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("Grand Total ($) : "), fontSmall, fontColor, adjustedRectangle, format);
                 format.Alignment = Drawing.StringAlignment.Far;
-                gfx.DrawString(string.Format("${0:#.00}", data.TotalAmount), fontSmall, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("${0:#.00}", data.TotalAmount), fontSmall, fontColor, adjustedRectangle, format);
                 adjustedRectangle.Y += lineH3;
                 adjustedRectangle.X = 10;
 
                 format.Alignment = Drawing.StringAlignment.Near;
-                gfx.DrawString(string.Format("Cash/Credit ($) : "), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("Cash/Credit ($) : "), fontSmall2, fontColor, adjustedRectangle, format);
                 format.Alignment = Drawing.StringAlignment.Far;
-                gfx.DrawString(string.Format("${0:#.00}", (data.CashRendered + data.CreditRendered)), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("${0:#.00}", (data.CashRendered + data.CreditRendered)), fontSmall2, fontColor, adjustedRectangle, format);
                 adjustedRectangle.Y += lineH3;
                 adjustedRectangle.X = 10;
 
                 format.Alignment = Drawing.StringAlignment.Near;
-                gfx.DrawString(string.Format("Change ($) : "), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("Change ($) : "), fontSmall2, fontColor, adjustedRectangle, format);
                 format.Alignment = Drawing.StringAlignment.Far;
-                gfx.DrawString(string.Format("${0:#.00}", data.ChangeAmount), fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(string.Format("${0:#.00}", data.ChangeAmount), fontSmall2, fontColor, adjustedRectangle, format);
                 adjustedRectangle.X = 10;
                 //END OF FOOTER
 
                 format.Alignment = Drawing.StringAlignment.Center;
 
                 adjustedRectangle.Y = ticketHeight - 40;
-                gfx.DrawString(linefiller, fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(linefiller, fontSmall2, fontColor, adjustedRectangle, format);
 
                 adjustedRectangle.Y = ticketHeight - 25;
-                gfx.DrawString(printer.BottomOfReceiptText, fontSmall2, fontColor, (Drawing.RectangleF)adjustedRectangle, format);
+                gfx.DrawString(printer.BottomOfReceiptText, fontSmall2, fontColor, adjustedRectangle, format);
 
                 gfx.Flush();
             }
         }
 
-        private void W_Loaded(object source, RoutedEventArgs e)
+        private void TxWindow_Loaded(object source, RoutedEventArgs e)
         {
-            var sender = (source as MetroWindow).Content as View.Tx;
-            var productListViewInstance = (sender.DataContext as TransactionViewModel);
+            var view = (source as MetroWindow).Content as View.Tx;
+            var viewModel = (view.DataContext as TransactionViewModel);
 
-            productListViewInstance.SearchButtonPress(string.Empty);
+            viewModel.SearchButtonPress(string.Empty);
         }
 
         private void PrinterW_Loaded(object source, RoutedEventArgs e)
         {
-            var sender = (source as MetroWindow).Content as ConfigurationView;
-            var productListViewInstance = (sender.DataContext as ConfigurationViewModel);
+            var view = (source as MetroWindow).Content as ConfigurationView;
+            var viewModel = (view.DataContext as ConfigurationViewModel);
 
-            productListViewInstance.LoadPrinters();
+            viewModel.LoadPrinters();
         }
 
         private void SummaryView_Loaded(object source, RoutedEventArgs e)
         {
-            var sender = (source as MetroWindow).Content as SummaryView;
-            var productListViewInstance = (sender.DataContext as SummaryViewModel);
+            var view = (source as MetroWindow).Content as SummaryView;
+            var viewModel = (view.DataContext as SummaryViewModel);
 
-            productListViewInstance.LoadTx();
+            viewModel.LoadTx();
         }
 
         protected override void OnPreviewMouseRightButtonUp(MouseButtonEventArgs e)

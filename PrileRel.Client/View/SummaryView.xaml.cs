@@ -57,8 +57,7 @@ namespace PrileRel.Client.View
 
         public static string GetThumbnailImage(System.Windows.Controls.WebBrowser CurrentBrowser)
         {
-            Guid newName = System.Guid.NewGuid();
-            string fileName = newName.ToString() + ".png";
+            string fileName = Guid.NewGuid().ToString() + ".png";
 
             Image snapshotImage = new Image();
             snapshotImage.Width = 300;
@@ -96,7 +95,7 @@ namespace PrileRel.Client.View
                 Guid IID_IWebBrowser2 = new Guid("D30C1661-CDAF-11d0-8A3E-00C04FC9E26E");
 
                 object webBrowser;
-                int s = sp.QueryService(
+                sp.QueryService(
                     IID_IWebBrowserApp, IID_IWebBrowser2, out webBrowser);
 
                 if (webBrowser != null)
@@ -109,7 +108,7 @@ namespace PrileRel.Client.View
 
         public void ClearBrowserPrintHeaderAndFooter()
         {
-            string HeaderFooterKeyPath = @"Software\\Microsoft\\Internet Explorer\\PageSetup";
+            string HeaderFooterKeyPath = @"Software\Microsoft\Internet Explorer\PageSetup";
 
             RegistryKey key = Registry.CurrentUser.OpenSubKey(HeaderFooterKeyPath, true);
             if (key == null)
@@ -131,7 +130,7 @@ namespace PrileRel.Client.View
 
         public void ResetBrowserPrintHeaderAndFooter()
         {
-            string HeaderFooterKeyPath = @"Software\\Microsoft\\Internet Explorer\\PageSetup";
+            string HeaderFooterKeyPath = @"Software\Microsoft\Internet Explorer\PageSetup";
 
             RegistryKey key = Registry.CurrentUser.OpenSubKey(HeaderFooterKeyPath, true);
             if (key == null)
