@@ -29,7 +29,7 @@ namespace PrileRel.Client.ViewModel
         private string _title;
 
         private static bool _IsLogin;
-        private static string _incorectLogin;
+        private static string _incorrectLogin;
         private static string _scannedTicket;
         private static int _scannedTicketAttempts;
         private static string _scannedTicketStatus;
@@ -198,10 +198,10 @@ namespace PrileRel.Client.ViewModel
 
         public static string IncorrectLogin
         {
-            get { return _incorectLogin; }
+            get { return _incorrectLogin; }
             set
             {
-                _incorectLogin = value;
+                _incorrectLogin = value;
                 NotifyStaticPropertyChanged("IncorrectLogin");
             }
         }

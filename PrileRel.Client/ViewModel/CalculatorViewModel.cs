@@ -20,7 +20,7 @@ namespace PrileRel.Client.ViewModel
         private RelayCommand<string>  clearButtonPressCommand;
         private RelayCommand<string> digitButtonPressCommand;
         private RelayCommand<string> drawerButtonPressCommand;
-        private RelayCommand<string> setttingButtonPressCommand;
+        private RelayCommand<string> settingButtonPressCommand;
         private RelayCommand<string> transactionsButtonPressCommand;
         #endregion
         public bool KeyPressed { get; set; }
@@ -70,8 +70,8 @@ namespace PrileRel.Client.ViewModel
 
         public ICommand SettingButtonPressCommand
         {
-            get { return setttingButtonPressCommand; }
-            set { setttingButtonPressCommand = value as RelayCommand<string>; }
+            get { return settingButtonPressCommand; }
+            set { settingButtonPressCommand = value as RelayCommand<string>; }
         }
 
         public ICommand TransactionsButtonPressCommand
@@ -100,10 +100,10 @@ namespace PrileRel.Client.ViewModel
             clearButtonPressCommand = new RelayCommand<string>(ClearButtonPress, CanClearButtonPress);
             digitButtonPressCommand = new RelayCommand<string>(DigitButtonPress, CanDigitButtonPress);
             drawerButtonPressCommand = new RelayCommand<string>(DrawerButtonPress, CanDrawerButtonPress);
-            setttingButtonPressCommand = new RelayCommand<string>(SettingButtonPress, CanSettingButtonPress);
+            settingButtonPressCommand = new RelayCommand<string>(SettingButtonPress, CanSettingButtonPress);
             transactionsButtonPressCommand = new RelayCommand<string>(TransactionButtonPress, CanTransactionButtonPress);
 
-            setttingButtonPressCommand = new RelayCommand<string>(SettingsButtonPress, CanShowSettingsViewButtonPress);
+            settingButtonPressCommand = new RelayCommand<string>(SettingsButtonPress, CanShowSettingsViewButtonPress);
 
         }
 
@@ -210,7 +210,7 @@ namespace PrileRel.Client.ViewModel
             }
 
             decimal div = (button == "00" ? 100 : 10);
-            decimal value = ((BalanceDisplayBox) * (div)) + Convert.ToDecimal(button) / 100;
+            decimal value = BalanceDisplayBox * div + Convert.ToDecimal(button) / 100;
 
             if (value > 99999999)
                 return;

@@ -189,13 +189,13 @@ namespace PrileRel.Client.ViewModel
             {
                 if (err == null)
                 {
-                    Printers = new ObservableCollection<PrinterModel>((result1));
+                    Printers = new ObservableCollection<PrinterModel>(result1);
                    
                     Printer = Printers.FirstOrDefault();
                     var systemPrinters = GetPrinterNames();
                     if (systemPrinters.Count > 0)
                     {
-                        SystemPrinters = new ObservableCollection<String>((systemPrinters));
+                        SystemPrinters = new ObservableCollection<String>(systemPrinters);
                         SystemPrinter = systemPrinters[0];
                     }
                     else

@@ -64,11 +64,8 @@ namespace PrileRel.Client.ViewModel
 
             Messenger.Default.Register<string>(this, Client.Message.Events.Login, async (loginMessage) =>
               {
-                  /* Start : Implementing Progress bar when clicking log in button */
-
-                  controller = await DialogCordinator.ShowProgressAsync((object)this, "Logging In", "Please wait...");
+                  controller = await DialogCordinator.ShowProgressAsync(this, "Logging In", "Please wait...");
                   controller.SetIndeterminate();
-                  DateTime dt = System.DateTime.Now;
                   _dataService.LoginAsync(async (result, err) =>
                   {
                       if (err != null)
@@ -77,7 +74,7 @@ namespace PrileRel.Client.ViewModel
                       }
                       else
                       {
-                          var duration = System.DateTime.Now.Subtract(dt).TotalSeconds;                          if (result.status != null)
+                          if (result.status != null)
                           {
                               if (result.status.ToString() == "ok")
                               {
@@ -99,8 +96,8 @@ namespace PrileRel.Client.ViewModel
                                   HasCashedIn = !string.IsNullOrEmpty(CashinMsg);
                                   UserName = AppSettings.EMPLOYEE_NAME;
                                   UserRole = AppSettings.EMPLOYEE_ROLE;
-                                  Thiscashier = Convert.ToInt32(result.this_cashier.ToString());
-                                  Allcashier = Convert.ToInt32(result.all_cashier.ToString());
+                                  Thiscashier = result.this_cashier;
+                                  Allcashier = result.all_cashier;
                                   AppSettings.Allcashier = Allcashier;
                                   AppSettings.Thiscashier = Thiscashier;
                                   IsLogin = true;
@@ -227,7 +224,7 @@ namespace PrileRel.Client.ViewModel
 
             if (displayWaitDialog)
             {
-                controller = await DialogCordinator.ShowProgressAsync((object)this, "Syncing Local Transactions", "Please wait...");
+                controller = await DialogCordinator.ShowProgressAsync(this, "Syncing Local Transactions", "Please wait...");
                 controller.SetIndeterminate();
             }
 
@@ -235,9 +232,8 @@ namespace PrileRel.Client.ViewModel
            {
                if (result1 != null)
                {
-                   IEnumerable<ProductSaleModel> list = result1;
-                   List<ProductSaleModel> sales = list.ToList();
-                   if (list.Count() > 0)
+                   List<ProductSaleModel> sales = result1.ToList();
+                   if (sales.Count > 0)
                    {
                        List<Task> taskList = SyncRecordsTask(sales, displayWaitDialog);
                        if (taskList.Count > 0)
@@ -248,7 +244,7 @@ namespace PrileRel.Client.ViewModel
                               if (displayWaitDialog)
                                   await controller.CloseAsync();
                               callback(!t.IsFaulted && taskList.Cast<Task<bool>>().All(s => s.Result));
-                          }); // whenAll_End
+                          });
                        }
                        else
                        {
@@ -283,17 +279,17 @@ namespace PrileRel.Client.ViewModel
             List<Task> tasksList = new List<Task>();
             if (totalSales > 0)
             {
-                foreach (var item in (List<ProductSaleModel>)sales)
+                foreach (var item in sales)
                 {
                     try
                     {
-                        Task<bool> obj = Task.Run(() => _dataService.DoTransactionAsyncTask((result, err) =>
+                        Task<bool> task = Task.Run(() => _dataService.DoTransactionAsyncTask((result, err) =>
                         {
-                            bool sucess = false;
+                            bool success = false;
                             if (err != null)
                             {
                                 LogWriter.LogWrite(err.ToString());
-                                sucess = false;
+                                success = false;
                             }
                             else
                             {
@@ -303,7 +299,7 @@ namespace PrileRel.Client.ViewModel
                                     {
                                         ActivityStatus = "Error Occured : Please check your internet connection.";
                                         LogWriter.LogWrite(result["data"].ToString());
-                                        sucess = false;
+                                        success = false;
                                     }
                                     else
                                     {
@@ -325,11 +321,11 @@ namespace PrileRel.Client.ViewModel
                                                 foreach (JToken jToken in jData["products"])
                                                 {
                                                     var jItem = (JObject)jToken;
-                                                    int remombrKey = 0; int localKey = 0;
-                                                    if ((Int32.TryParse(jItem["remote_key"].ToString(), out remombrKey)) &&
+                                                    int remoteKey = 0; int localKey = 0;
+                                                    if ((Int32.TryParse(jItem["remote_key"].ToString(), out remoteKey)) &&
                                                     (Int32.TryParse(jItem["local_key"].ToString(), out localKey)))
                                                     {
-                                                        productSaleDetailsDict.Add(localKey, remombrKey);
+                                                        productSaleDetailsDict.Add(localKey, remoteKey);
 
                                                     }
                                                 }
@@ -351,7 +347,7 @@ namespace PrileRel.Client.ViewModel
                                                 if (err2 != null)
                                                 {
                                                     LogWriter.LogWrite(err2.ToString());
-                                                    sucess = false;
+                                                    success = false;
                                                 }
                                                 else
                                                 {
@@ -360,7 +356,7 @@ namespace PrileRel.Client.ViewModel
                                                         ActivityStatus = string.Format("Last synced at {0}",
                                                         DateTime.Now.ToShortTimeString());
 
-                                                        sucess = true;
+                                                        success = true;
                                                     }
                                                 }
 
@@ -370,13 +366,13 @@ namespace PrileRel.Client.ViewModel
                                         {
                                             ActivityStatus = string.Format("Last synced at {0}",
                                                         DateTime.Now.ToShortTimeString());
-                                            sucess = true;
+                                            success = true;
                                         }
                                     }
                                 }
                             }
                         }, PrileRel.Utils.Mode.Online, item));
-                        tasksList.Add(obj);
+                        tasksList.Add(task);
                     }
                     catch (Exception ex)
                     {
@@ -475,12 +471,12 @@ namespace PrileRel.Client.ViewModel
                 _calculatorViewModel.KeyPressed = false;
                 if (_calculatorViewModel.BalanceDisplayBox == 0)
                 {
-                    await DialogCordinator.ShowMessageAsync((object)this, "Please enter some amount to cash in.", string.Empty);
+                    await DialogCordinator.ShowMessageAsync(this, "Please enter some amount to cash in.", string.Empty);
                 }
                 else
                 {
 
-                    controller = await DialogCordinator.ShowProgressAsync((object)this, "Cashing in", "Please wait...");
+                    controller = await DialogCordinator.ShowProgressAsync(this, "Cashing in", "Please wait...");
                     controller.SetIndeterminate();
                     _dataService.CashinAsync(async (result, err) =>
                     {
@@ -493,11 +489,11 @@ namespace PrileRel.Client.ViewModel
                                 {
                                     DateTime dt = Convert.ToDateTime(result.cashin.DateIn).ToLocalTime();
                                     var message = "You are already cashed in (cashed in on " + dt + ")";
-                                    DialogCordinator.ShowModalMessageExternal((object)this, "Already cashed in", message);
+                                    DialogCordinator.ShowModalMessageExternal(this, "Already cashed in", message);
                                 }
                                 else
                                 {
-                                    DialogCordinator.ShowModalMessageExternal((object)this, "Cashed in successfully.", string.Empty);
+                                    DialogCordinator.ShowModalMessageExternal(this, "Cashed in successfully.", string.Empty);
                                     AppSettings.CASHIN_ID = result.cashin.RemoteKey.ToString();
                                     AppSettings.CASHIN = result.cashin;
                                     DateTime dt = Convert.ToDateTime(result.cashin.DateIn).ToLocalTime();
@@ -515,14 +511,14 @@ namespace PrileRel.Client.ViewModel
 
             Messenger.Default.Register<string>(this, Client.Message.Events.ShowMessage, async message =>
             {
-                await DialogCordinator.ShowMessageAsync((object)this, message, "");
+                await DialogCordinator.ShowMessageAsync(this, message, "");
             });
 
             Messenger.Default.Register<string>(this, Client.Message.Events.CashOut, async cashin =>
             {
                 if (string.IsNullOrEmpty(AppSettings.CASHIN_ID) || AppSettings.CASHIN_ID == "0")
                 {
-                    await DialogCordinator.ShowMessageAsync((object)this, "You are not cashed in.", string.Empty);
+                    await DialogCordinator.ShowMessageAsync(this, "You are not cashed in.", string.Empty);
                 }
                 else
                 {
@@ -531,7 +527,7 @@ namespace PrileRel.Client.ViewModel
                  {
                      if (isSynced)
                      {
-                         controller = await DialogCordinator.ShowProgressAsync((object)this, "Cashing out", "Please wait...");
+                         controller = await DialogCordinator.ShowProgressAsync(this, "Cashing out", "Please wait...");
                          controller.SetIndeterminate();
 
                          List<ProductSaleModel> sales = _dataService.GetLocalSalesByEmployeeAndCashin().ToList();
@@ -555,12 +551,12 @@ namespace PrileRel.Client.ViewModel
                                  {
                                      if (result.cashin == null)
                                      {
-                                         DialogCordinator.ShowModalMessageExternal((object)this, "You are not cashed in.", string.Empty);
+                                         DialogCordinator.ShowModalMessageExternal(this, "You are not cashed in.", string.Empty);
                                      }
 
                                      else if (result.cashin.AmountOut != 0)
                                      {
-                                         DialogCordinator.ShowModalMessageExternal((object)this, "You have already cashed out.", string.Empty);
+                                         DialogCordinator.ShowModalMessageExternal(this, "You have already cashed out.", string.Empty);
                                      }
 
                                      if (cashin == "logout")
@@ -600,7 +596,7 @@ namespace PrileRel.Client.ViewModel
                      }
                      else
                      {
-                         await DialogCordinator.ShowMessageAsync((object)this, "Unable to cashout.", string.Empty);
+                         await DialogCordinator.ShowMessageAsync(this, "Unable to cashout.", string.Empty);
                          if (cashin == "logout")
                          {
                              IsLogin = false;
@@ -640,7 +636,7 @@ namespace PrileRel.Client.ViewModel
 
                 if (Math.Abs(productSale.Details.Sum(x => x.Price)) > _calculatorViewModel.BalanceDisplayBox)
                 {
-                    DialogCordinator.ShowModalMessageExternal((object)this, "Amount entered is less than the cart total.", "");
+                    DialogCordinator.ShowModalMessageExternal(this, "Amount entered is less than the cart total.", "");
                     return;
                 }
                 StartTimer();
@@ -661,13 +657,13 @@ namespace PrileRel.Client.ViewModel
                         {
                             if (result == null)
                             {
-                                DialogCordinator.ShowModalMessageExternal((object)this, "Error Occured", "Please check your internet connection.");
+                                DialogCordinator.ShowModalMessageExternal(this, "Error Occured", "Please check your internet connection.");
                             }
                             else
                             {                               
                                 _cartViewModel.CartData = new ObservableCollection<CartModel>();
                                 _cartTotalViewModel.CartTotalCollection = new ObservableCollection<CartTotalModel>();
-                                var newChangeAmount = Convert.ToDecimal(result.ChangeAmount.ToString());
+                                var newChangeAmount = result.ChangeAmount;
                                 if (newChangeAmount > 0)
                                 {
                                     _calculatorViewModel.BalanceDisplayBox = newChangeAmount;
@@ -683,20 +679,20 @@ namespace PrileRel.Client.ViewModel
 
                                 if (Thiscashier > 0)
                                 {
-                                    Thiscashier = Thiscashier + Convert.ToInt32(result.QTY.ToString());
+                                    Thiscashier = Thiscashier + Convert.ToInt32(result.QTY);
                                 }
                                 else
                                 {
-                                    Thiscashier = Convert.ToInt32(result.QTY.ToString());
+                                    Thiscashier = Convert.ToInt32(result.QTY);
                                 }
 
                                 if (Allcashier > 0)
                                 {
-                                    Allcashier = Allcashier + Convert.ToInt32(result.QTY.ToString());
+                                    Allcashier = Allcashier + Convert.ToInt32(result.QTY);
                                 }
                                 else
                                 {
-                                    Allcashier = Convert.ToInt32(result.QTY.ToString());
+                                    Allcashier = Convert.ToInt32(result.QTY);
                                 }
 
                                 AppSettings.Allcashier = Allcashier;

@@ -81,8 +81,7 @@ namespace PrileRel.Client.ViewModel
                     {
                         if (err == null)
                         {
-                            List<ProductSaleModel> data = result.data;
-                            Report = this.GenerateHTML(data);
+                            Report = GenerateHTML(result.data);
                         }
                     }
                     catch (Exception)
@@ -98,8 +97,7 @@ namespace PrileRel.Client.ViewModel
             if (AppSettings.CASHIN == null) { Cashout = false; }
             CashinModel ci = (Cashout ? AppSettings.CASHIN : AppSettings.LAST_CASHIN);
 
-            string htmlData = string.Empty,
-            cashout = "Cash Out";
+            string cashout = "Cash Out";
             StringBuilder htmlBuilder = new StringBuilder();
             htmlBuilder.Append("<font face=\"verdana\" color=\"green\">");
             htmlBuilder.Append("<table border=\"0\" style=\"font-size:14px;width:100%\">");
@@ -167,22 +165,20 @@ namespace PrileRel.Client.ViewModel
                         htmlBuilder.Append("<tr>");
                         htmlBuilder.AppendFormat("	<td width=\"10%\" align=\"left\">{0}.</td>", ++rowcounter);
                         htmlBuilder.AppendFormat("	<td width=\"50%\" align=\"left\">{0}</td>", ticket.ProductName);
-                        htmlBuilder.AppendFormat("	<td width=\"15%\" align=\"center\">${0:0.00}</td>", Convert.ToDecimal(ticket.Price));
+                        htmlBuilder.AppendFormat("	<td width=\"15%\" align=\"center\">${0:0.00}</td>", ticket.Price);
                         htmlBuilder.AppendFormat("	<td width=\"10%\" align=\"right\">{0}</td>", ticketgrp.Count());
-                        htmlBuilder.AppendFormat("	<td width=\"15%\" align=\"right\">${0:0.00}</td>", Convert.ToDecimal(ticketgrp.Sum(s => s.Price)));
+                        htmlBuilder.AppendFormat("	<td width=\"15%\" align=\"right\">${0:0.00}</td>", ticketgrp.Sum(s => s.Price));
                         htmlBuilder.Append("</tr>");
                     }
 
                     foreach (var ticket in ticketgrp)
                     {
-                        var data = cashes.Any(s => s.LocalKey == ticket.ProductSaleID);
-                        if (data == true)
+                        if (cashes.Any(s => s.LocalKey == ticket.ProductSaleID))
                         {
                             cashsalestotal += ticket.Price;
                         }
 
-                        var cdata = credits.Any(s => s.LocalKey == ticket.ProductSaleID);
-                        if (cdata == true)
+                        if (credits.Any(s => s.LocalKey == ticket.ProductSaleID))
                         {
                             creditsalestotal += ticket.Price;
                         }
@@ -243,8 +239,7 @@ namespace PrileRel.Client.ViewModel
             htmlBuilder.Append("</tfoot>");
             htmlBuilder.Append("</table>");
             htmlBuilder.Append("</font>");
-            htmlData = htmlBuilder.ToString();
-            return htmlData;
+            return htmlBuilder.ToString();
         }
 
         private bool CanRefundButtonGridPress(ProductSaleDetailModel arg)

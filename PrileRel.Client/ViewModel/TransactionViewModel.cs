@@ -427,9 +427,9 @@ namespace PrileRel.Client.ViewModel
                     strBuilder.Append("<tr>");
                     strBuilder.AppendFormat("	<td width=\"10%\" align=\"left\">{0}</td>", counter = counter + 1);
                     strBuilder.AppendFormat("	<td width=\"30%\" align=\"left\">{0}</td>", item.ProductName);
-                    strBuilder.AppendFormat("	<td width=\"20%\" align=\"left\">${0:0.00}</td>", Convert.ToDecimal(item.Price));
+                    strBuilder.AppendFormat("	<td width=\"20%\" align=\"left\">${0:0.00}</td>", item.Price);
                     strBuilder.AppendFormat("	<td width=\"20%\" align=\"left\">{0}</td>", salesitem.Count());
-                    strBuilder.AppendFormat("	<td width=\"20%\" align=\"right\">${0:0.00}</td>", (Convert.ToDecimal(item.Price) * salesitem.Count()));
+                    strBuilder.AppendFormat("	<td width=\"20%\" align=\"right\">${0:0.00}</td>", (item.Price * salesitem.Count()));
                     strBuilder.Append("</tr>");
                 }
             }
