@@ -185,11 +185,11 @@ namespace PrileRel.Client.ViewModel
 
         public void LoadPrinters()
         {
-            _dataService.GetPrintersAsync(async (result1, err) =>
+            _dataService.GetPrintersAsync(async (result, err) =>
             {
                 if (err == null)
                 {
-                    Printers = new ObservableCollection<PrinterModel>(result1);
+                    Printers = new ObservableCollection<PrinterModel>(result);
                    
                     Printer = Printers.FirstOrDefault();
                     var systemPrinters = GetPrinterNames();
@@ -228,7 +228,7 @@ namespace PrileRel.Client.ViewModel
             if (dialogResult == MessageDialogResult.Affirmative)
             {
                 _dataService.RefundAsync(
-                async (result1, err) =>
+                async (result, err) =>
                 {
                     if (err != null)
                     {
@@ -270,7 +270,7 @@ namespace PrileRel.Client.ViewModel
             {
                 printers.Add(p);
             }
-            _dataService.UpdatePrintersAsync(async (result1, err) =>
+            _dataService.UpdatePrintersAsync(async (result, err) =>
             {
                 if (err != null)
                 {

@@ -50,9 +50,9 @@ namespace PrileRel.Client.ViewModel
 
             DialogCordinator = _dialogCoordinator;
 
-            _dataService.InitializeLocalDatabaseAsync((message, err1) =>
+            _dataService.InitializeLocalDatabaseAsync((message, err) =>
             {
-                if (err1 != null)
+                if (err != null)
                 {
                     ActivityStatus = message;
                     return;
@@ -90,8 +90,8 @@ namespace PrileRel.Client.ViewModel
                                   AppSettings.PRODUCTS = result.products;
                                   if (result.cashin != null)
                                   {
-                                      DateTime dt1 = Convert.ToDateTime(result.cashin.DateIn).ToLocalTime();
-                                      CashinMsg = "Last cashed in $" + result.cashin.AmountIn + " on " + dt1;
+                                      DateTime dt = Convert.ToDateTime(result.cashin.DateIn).ToLocalTime();
+                                      CashinMsg = "Last cashed in $" + result.cashin.AmountIn + " on " + dt;
                                   }
                                   HasCashedIn = !string.IsNullOrEmpty(CashinMsg);
                                   UserName = AppSettings.EMPLOYEE_NAME;
@@ -228,11 +228,11 @@ namespace PrileRel.Client.ViewModel
                 controller.SetIndeterminate();
             }
 
-            _dataService.GetLocalDBSalesAsync(async (result1, err1) =>
+            _dataService.GetLocalDBSalesAsync(async (result, err) =>
            {
-               if (result1 != null)
+               if (result != null)
                {
-                   List<ProductSaleModel> sales = result1.ToList();
+                   List<ProductSaleModel> sales = result.ToList();
                    if (sales.Count > 0)
                    {
                        List<Task> taskList = SyncRecordsTask(sales, displayWaitDialog);
